@@ -1,0 +1,45 @@
+using SevenZip;
+using System;
+using System.Net.Security;
+using System.Windows.Forms;
+
+namespace DorriVik
+{
+    //回调的需要定义
+    public class CodeProgress : ICodeProgress
+    {
+        DownloadProgresEventArgs pe;
+        void ICodeProgress.SetProgress(long inSize, long outSize)
+        {
+            if (pe == null)
+                pe = new DownloadProgresEventArgs();
+
+            //更新界面的返回值均在这里进行
+            pe.curValue = inSize;
+            pe.TotalVlue = outSize;
+            if (this.UpdateProgressValue != null)
+            {
+                this.UpdateProgressValue(this, pe);
+            }
+        }
+        public event EventHandler<DownloadProgresEventArgs> UpdateProgressValue;
+        public event EventHandler<ResultEventArgs> downloadSuccess;
+        public event EventHandler<ResultEventArgs> downloadFailure;
+
+    }
+    // 解压缩管理
+    public class SevenZipMgr
+    {
+        public Form1 progressForm;
+        public Compressor r7z;
+        public SevenZipMgr()
+        {
+            r7z = new Compressor();
+            CodeProgress zipProgress = new CodeProgress();
+        }
+        private void UpdateProgressValue(object sender, ICodeProgress e)
+        {
+        }
+    }
+
+}
