@@ -15,7 +15,7 @@ namespace DorriVik
     public class ControlServerHelper
     {
 		// QQ的正式环境
-		private static string mHost = "http://gweb.control.example:8086/XControl/";
+		private static string mHost = ConfigMgr.Instance.GetValue("controlServerUrl");
 		
         private static HttpRequest mHttpRequest = null;
         private static long startTime = 0;

@@ -541,7 +541,7 @@ namespace DorriVik
             // 
             // pictureBox1
             // 
-            this.pictureBox1.Image = System.Drawing.Image.FromFile(string.Format("{0}\\Resource\\btn2.png", System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase));
+            this.pictureBox1.Image = System.Drawing.Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Resource", "btn2.png"));
             this.pictureBox1.Location = new System.Drawing.Point(304, 100);
             this.pictureBox1.Name = "pictureBox1";
             this.pictureBox1.Size = new System.Drawing.Size(68, 68);
@@ -551,7 +551,7 @@ namespace DorriVik
             // 
             // pictureBox2
             // 
-            this.pictureBox2.Image = System.Drawing.Image.FromFile(string.Format("{0}\\Resource\\Closebtn.png", System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase));
+            this.pictureBox2.Image = System.Drawing.Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Resource", "Closebtn.png"));
             this.pictureBox2.Location = new System.Drawing.Point(374, 12);
             this.pictureBox2.Name = "pictureBox2";
             this.pictureBox2.Size = new System.Drawing.Size(35, 35);

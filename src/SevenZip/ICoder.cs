@@ -6,6 +6,13 @@ namespace SevenZip
     #region ICoder
 
     /// <summary>
+    /// Identifiers of the coder properties.
+    /// </summary>
+    public enum CoderPropID
+    {
+    }
+
+    /// <summary>
     /// The ICodeProgress interface
     /// </summary>
     public interface ICodeProgress

@@ -1,0 +1,9 @@
+namespace DorriVik
+{
+    class MultiThreadDownloadMgr
+    {
+        public MultiThreadDownloadMgr(Form1 f)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SevenZip
+{
+    /// <summary>
+    /// 压缩器，SevenZipMgr 只创建它
+    /// </summary>
+    public class Compressor
+    {
+        public Compressor()
+        {
+        }
+    }
+}
