@@ -10,11 +10,8 @@ namespace CspTools
     /// </summary>
     public class Skin : Form
     {
-        private Form main;
-
         public Skin(Form main)
         {
-            this.main = main;
             this.FormBorderStyle = FormBorderStyle.None;
             this.StartPosition = FormStartPosition.Manual;
             this.ShowInTaskbar = false;
