@@ -32,8 +32,10 @@ namespace DorriVik
                                 LogMgr.Instance.write("GetDotNetVersion1, newname:" + name);
                                 if (string.Compare(name, Newname) > 0)
                                     Newname = name;
+                                subKey.Close();
                             } 
                         }
+                        versionKey.Close();
                     }
 
                 }

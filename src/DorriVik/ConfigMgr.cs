@@ -50,14 +50,15 @@ namespace DorriVik
         {
             configDic = new Hashtable();
             gameConfigDic = new Hashtable();
-            // Application.Exit does not stop the constructor, so execution continues below with an
-            // empty configDic and GetValue will then fail on missing keys.
+            // Application.Exit does not stop the constructor, so the process is ended here rather
+            // than go on with an empty configDic, on which GetValue fails.
             if (!File.Exists(configPath))
             {
                 string errorMsg = "缺少必要的配置文件：" + configPath;
                 LogMgr.Instance.write(errorMsg, true, false);
                 MessageBox.Show(new Form() { TopMost = true}, errorMsg);
                 Application.Exit();
+                Environment.Exit(0);
             }
             else
             {
@@ -275,7 +276,7 @@ namespace DorriVik
                     Directory.CreateDirectory(folder);
                 }
             }
-            catch (IOException ioe)
+            catch (Exception ioe)
             {
                 LogMgr.Instance.write("创建文件夹" + folder + "失败！！" + ioe.Message, true, false);
             }

@@ -67,6 +67,9 @@ namespace DorriVik {
                     return;
                 }
                 
+                if (File.Exists(localfileReal) && new FileInfo(localfileReal).Length != this.remoteFileLength) {
+                    File.Delete(localfileReal);
+                }
                 if (File.Exists(localfileReal)) {
                     Console.WriteLine("文件：" + localfileReal + " 已经存在！！！");
                     this.DownloadFileSuccess(localfileReal, localfileWithsuffix, url);
@@ -81,6 +84,7 @@ namespace DorriVik {
                         writeStream.Close();
                         File.Delete(localfileWithsuffix);
                         writeStream = new FileStream(localfileWithsuffix, FileMode.Create);
+                        SCount = 0;
                     }
                     else if (SCount == this.remoteFileLength)
                     {
@@ -202,8 +206,8 @@ namespace DorriVik {
                     {
                         req.Abort();
                     }
-                    this.DownloadFileSuccess(localfileReal, localfileWithsuffix, url);
                 }
+                this.DownloadFileSuccess(localfileReal, localfileWithsuffix, url);
             }
             catch (Exception e)
             {

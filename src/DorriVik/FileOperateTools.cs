@@ -45,6 +45,9 @@ namespace DorriVik
                 int pointer = 0;
                 //是否最后一个数组
                 bool isLastIndex = false;
+                //逐块解码，跨块的多字节字符由解码器接上
+                Decoder decoder = Encoding.Default.GetDecoder();
+                char[] text = new char[Encoding.Default.GetMaxCharCount(maxLength)];
                 //循环读取
                 while (sum > 0)
                 {
@@ -78,12 +81,12 @@ namespace DorriVik
                             dz[i] = chars[i];
                         }
                         //转化为字符串
-                        sb.Append(Encoding.Default.GetString(dz));
+                        sb.Append(text, 0, decoder.GetChars(dz, 0, dz.Length, text, 0, true));
                     }
                     else
                     {
                         //转化为字符串
-                        sb.Append(Encoding.Default.GetString(chars));
+                        sb.Append(text, 0, decoder.GetChars(chars, 0, chars.Length, text, 0, false));
                     }
                     //清除当前数组内容，这里可以不写，因为会覆盖前面的内容，但是为了保险起见，还是书写一下	
                     Array.Clear(chars, 0, 1024);
@@ -172,10 +175,10 @@ namespace DorriVik
 
         public static string GetFileNameWhithoutSuffix(string path)
         {
-            // An existing file returns its name with the extension, e.g. "a.txt".
+            // An existing file returns its name without the extension, e.g. "a".
             if (File.Exists(path))
             {
-                return new FileInfo(path).Name;
+                return Path.GetFileNameWithoutExtension(new FileInfo(path).Name);
             }
 
             // Otherwise takes the text between the last backslash and the last dot, so

@@ -30,6 +30,7 @@ namespace DorriVik
 
             if (!File.Exists(compItem))
             {
+                this.form.UnzipFauilre("解压失败！！！");
                 return;
             }
             SevenZip.SevenZipExtractor extr = new SevenZip.SevenZipExtractor(compItem);
@@ -47,21 +48,10 @@ namespace DorriVik
         {
         }
 
+        // 已有的同名文件由解压覆盖，解压结束时在 extr_ExtractionFinished 里释放并回调
         public void extr_FileExists(object sender, EventArgs arg)
         {
-            SevenZip.SevenZipExtractor extractor = sender as SevenZip.SevenZipExtractor;
-            if (extractor != null)
-            {
-                try
-                {
-                    extractor.Dispose();
-                }
-                catch (Exception e)
-                {
-                    LogMgr.Instance.write("解压文件夹失败，" + e.Message);
-                }
-            }
-            this.form.UnzipFauilre("解压失败！！！");
+            LogMgr.Instance.write("解压文件冲突，覆盖：" + ((SevenZip.FileOverwriteEventArgs)arg).FileName);
         }
         public void extr_ExtractionFinished(object sender, EventArgs arg)
         {

@@ -15,6 +15,7 @@ namespace DorriVik
     class WinMsgHelper
     {
         #region 跟大厅之间的通信协议
+        const int WM_COPYDATA = 0x004A;
         /// <summary>
         /// SendMessage is synchronous, so the lobby has finished with the buffers by the time they
         /// are freed.
@@ -45,7 +46,7 @@ namespace DorriVik
             IntPtr valueCpd = Marshal.AllocHGlobal(Marshal.SizeOf(cdsRcv));
             Marshal.StructureToPtr(cdsRcv, valueCpd, false);
 
-            int result = SendMessage((IntPtr)windi, (int)msgId, sender.Handle, valueCpd);
+            int result = SendMessage((IntPtr)windi, WM_COPYDATA, sender.Handle, valueCpd);
             if (callback != null)
                 callback(result);
             // Frees both buffers only after the callback returns.

@@ -256,12 +256,12 @@ namespace PrineNor
         {
             try
             {
-                // Returns the address of the first interface that is up, in enumeration order;
-                // that can be a loopback or virtual adapter with an empty or non-Ethernet address.
+                // Returns the address of the first interface that is up, in enumeration order,
+                // passing over loopback and tunnel adapters, which have no card address.
                 NetworkInterface[] nets = NetworkInterface.GetAllNetworkInterfaces();
                 foreach (NetworkInterface ni in nets)
                 {
-                    if (OperationalStatus.Up == ni.OperationalStatus)
+                    if (OperationalStatus.Up == ni.OperationalStatus && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback && ni.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
                     {
                         byte[] address = ni.GetPhysicalAddress().GetAddressBytes();
                         StringBuilder stringBuilder = new StringBuilder();

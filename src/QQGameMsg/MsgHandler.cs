@@ -96,8 +96,10 @@ namespace QQGameMsg
                 return;
             }
 
-            // Incoming messages are polled every 50 ms, and only once the pipe is connected.
+            // Incoming messages are polled every 50 ms on the form's thread, and only once the pipe
+            // is connected.
             aTimer = new System.Timers.Timer(50);
+            aTimer.SynchronizingObject = form;
             aTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.Update);
             aTimer.AutoReset = true;
             aTimer.Enabled = true;

@@ -67,7 +67,7 @@ namespace SevenZip
         }
 
         /// <summary>
-        /// Extracts on a thread of its own; a file that is already there stops it with FileExists.
+        /// Extracts on a thread of its own; a file that is already there is told with FileExists, then overwritten.
         /// </summary>
         public void BeginExtractArchive(string directory)
         {
@@ -90,7 +90,6 @@ namespace SevenZip
                     if (File.Exists(target))
                     {
                         FileExists?.Invoke(this, new FileOverwriteEventArgs(target));
-                        return;
                     }
                     FileExtractionStarted?.Invoke(this, new FileInfoEventArgs(reader.Entry.Key));
                     Directory.CreateDirectory(Path.GetDirectoryName(target));

@@ -56,6 +56,18 @@ namespace DorriVik.Tests
             }
         }
 
+        [Fact]
+        public void ConfigTxtKeepsCharactersThatStraddleTheReadChunks()
+        {
+            using (new LauncherFiles())
+            {
+                // {"DeviceMark":" is 15 bytes, so one of these multi-byte characters crosses byte 1024.
+                string mark = new string('中', 400);
+                new ConfigMgr().SaveGameConfig("DeviceMark", mark);
+                Assert.Equal(mark, new ConfigMgr().GetGameConfig("DeviceMark"));
+            }
+        }
+
         [Theory]
         [InlineData(true, false, true)]
         [InlineData(true, true, true)]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DorriVik.Tests
@@ -49,16 +51,45 @@ namespace DorriVik.Tests
         }
 
         [Fact]
-        public void WrongLengthOrNothingBehindTheAddressIsAFailure()
+        public void PackageOfWrongLengthIsFetchedAgainAndNothingBehindTheAddressIsAFailure()
         {
             using (LauncherFiles files = new LauncherFiles())
             using (new StandInServer(files.Www))
             {
                 File.WriteAllBytes(Path.Combine(files.Www, "game.7z"), Package());
                 File.WriteAllBytes(files.Download + "game.7z", new byte[10]);
-                Assert.False(Download(new Downloader(), LauncherFiles.Url + "game.7z", files.Download + "game.7z"));
+                Assert.True(Download(new Downloader(), LauncherFiles.Url + "game.7z", files.Download + "game.7z"));
+                Assert.Equal(Package(), File.ReadAllBytes(files.Download + "game.7z"));
 
                 Assert.False(Download(new Downloader(), LauncherFiles.Url + "missing.7z", files.Download + "missing.7z"));
+            }
+        }
+
+        [Fact]
+        public void TransferThatFailsIsOneFailureAndNoSuccess()
+        {
+            using (LauncherFiles files = new LauncherFiles())
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(LauncherFiles.Url);
+                listener.Start();
+                // The length is told, then the transfer itself is refused.
+                Task server = Task.Run(() =>
+                {
+                    foreach (int status in new[] { 200, 503 })
+                    {
+                        HttpListenerResponse response = listener.GetContext().Response;
+                        response.StatusCode = status;
+                        response.Close(status == 200 ? Package() : new byte[0], false);
+                    }
+                });
+                int successes = 0, failures = 0;
+                Downloader downloader = new Downloader();
+                downloader.downloadSuccess += (sender, e) => successes++;
+                downloader.downloadFailure += (sender, e) => failures++;
+                downloader.DownloadFile(LauncherFiles.Url + "game.7z", files.Download + "game.7z");
+                Assert.True(server.Wait(10000));
+                Assert.Equal(new[] { 0, 1 }, new[] { successes, failures });
             }
         }
     }
