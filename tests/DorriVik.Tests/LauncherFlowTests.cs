@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace DorriVik.Tests
@@ -24,7 +25,7 @@ namespace DorriVik.Tests
                 {
                     Run("mono", "DorriVik.exe --winid=1001 --token=t1001 --source=web", launcher);
 
-                    string game = File.ReadAllText(files.Download + "game/autopack/win32/bribedex.txt");
+                    string game = GameCommandLine(files);
                     string[] args = game.Split(' ').Skip(1).OrderBy(a => a).ToArray();
                     Assert.Equal(new[] { "--pos=100952", "--source=web", "--token=t1001", "--winid=1001" }, args);
 
@@ -59,7 +60,7 @@ namespace DorriVik.Tests
                 {
                     Run("mono", "DorriVik.exe --winid=1001 --token=t1001 --source=web", launcher);
 
-                    Assert.True(File.Exists(files.Download + "game/autopack/win32/bribedex.txt"));
+                    Assert.Contains("--pos=", GameCommandLine(files));
                     Assert.Equal(new[] { "解压文件开始", "解压文件成功", "游戏客户端启动" },
                         Scenes(server.Output).SkipWhile(s => s != "解压文件开始").ToArray());
                 }
@@ -100,6 +101,19 @@ namespace DorriVik.Tests
             }
             LauncherFiles.WritePackageInfo(files.Www, md5, true, LauncherFiles.Url + "game.7z");
             return md5;
+        }
+
+        /// <summary>
+        /// The command line the stand-in game records; the launcher may end before the game has written it.
+        /// </summary>
+        private static string GameCommandLine(LauncherFiles files)
+        {
+            string record = files.Download + "game/autopack/win32/bribedex.txt";
+            for (int i = 0; i < 100 && !(File.Exists(record) && File.ReadAllText(record).Contains("--pos=")); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return File.ReadAllText(record);
         }
 
         private static string[] Scenes(string output)
