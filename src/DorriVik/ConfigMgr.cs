@@ -89,7 +89,7 @@ namespace DorriVik
             }
             // The game config lives in the download folder, so it depends on the download paths
             // being resolved above.
-            string configFile = string.Format("{0}config.txt", GetDowloadSavePath());
+            string configFile = string.Format("{0}config.txt", GetDownloadSavePath());
             if (File.Exists(configFile))
             {
                 string tempConfigStr = FileOperateTools.ReadFromFile(configFile);
@@ -103,7 +103,7 @@ namespace DorriVik
                 {
                     LogMgr.Instance.write("读取游戏配置失败，删除文件" + configFile, true, false);
                     gameConfigDic = new Hashtable();
-                    FileOperateTools.DeletFile(configFile);
+                    FileOperateTools.DeleteFile(configFile);
                 }
             }
             ini.Open(iniFilePath);
@@ -114,7 +114,7 @@ namespace DorriVik
             // Outside whitelist mode the previously downloaded package info is deleted, so it must
             // be fetched again before ParseDownloadConfig runs.
             if (GetValue(isFullPackageWhiteList) == "False")
-                FileOperateTools.DeletFile(downloadConfigPath);
+                FileOperateTools.DeleteFile(downloadConfigPath);
             else
                 LogMgr.Instance.write("强更白名单模式！", true, false);
         }
@@ -196,7 +196,7 @@ namespace DorriVik
 
         private bool GetHasFileInLocal() //校验本地是否有对应的压缩包或解压包
         {
-            string filePath = string.Format("{0}{1}", GetDowloadSavePath(), GetPackageName());
+            string filePath = string.Format("{0}{1}", GetDownloadSavePath(), GetPackageName());
             if (!File.Exists(filePath))
             {
                 //获取压缩包将来解压之后的（还未解压之前解压的）文件时候存在，不存在则不下载不解压直接在线启动游戏
@@ -219,7 +219,7 @@ namespace DorriVik
         /// </summary>
         public bool GetNeedUNZIP()
         {
-            string zipFilePath = string.Format("{0}{1}", GetDowloadSavePath(), GetPackageName());
+            string zipFilePath = string.Format("{0}{1}", GetDownloadSavePath(), GetPackageName());
             string unzipFilePath = zipFilePath.Substring(0, zipFilePath.Length - 3) + "\\autopack\\win32\\bribedex.exe";
             if (!File.Exists(unzipFilePath))  //先看看解压之后的文件在不在
             {
@@ -232,7 +232,7 @@ namespace DorriVik
                 {
                     LogMgr.Instance.write("压缩包 " + zipFilePath + " 文件存在，同时解压文件存在。删除解压文件，重新解压！", true, false);
                     string fileFolder = zipFilePath.Substring(0, zipFilePath.Length - 3);
-                    bool isSuccess = FileOperateTools.DeletDirectory(fileFolder);
+                    bool isSuccess = FileOperateTools.DeleteDirectory(fileFolder);
                     if (!isSuccess)
                     {
                         // If the folder cannot be deleted (for example, files in use) it is
@@ -256,7 +256,7 @@ namespace DorriVik
 
         }
 
-        public string GetDowloadSavePath()
+        public string GetDownloadSavePath()
         {
             string folder = "";
             // The D: drive is preferred when it exists; otherwise the C: path is used.
@@ -372,7 +372,7 @@ namespace DorriVik
                 gameConfigDic.Add(key, value);
             }
             string str = MiniJSON.JsonEncode(gameConfigDic);
-            string filePath = string.Format("{0}config.txt", GetDowloadSavePath());
+            string filePath = string.Format("{0}config.txt", GetDownloadSavePath());
             FileOperateTools.WriteInFile(str, filePath);
         }
 
@@ -491,7 +491,7 @@ namespace DorriVik
             }
         }
 
-        public bool GetIsFullPackageUpdateWiteList()
+        public bool GetIsFullPackageUpdateWhiteList()
         {
             return GetValue(isFullPackageWhiteList) == "True";
         }

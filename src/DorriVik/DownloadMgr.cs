@@ -35,7 +35,7 @@ namespace DorriVik
             this.form.SetDownloadProgress(PVA.curValue, PVA.TotalVlue, PVA.Speed, PVA.Url);
         }
 
-        private void DwonloadSuccess(object sender, EventArgs e) {
+        private void DownloadSuccess(object sender, EventArgs e) {
             mCurDownloadInfo = null;
             ResultEventArgs rea = (ResultEventArgs)e;
             if (rea.url == ConfigMgr.Instance.GetDownloadConfigFileURL() && rea.result == 1)
@@ -55,7 +55,7 @@ namespace DorriVik
                     if (rea.url == ConfigMgr.Instance.GetValue("dotNetDownloadUrl") && rea.result == 1)
                     {
                         LogMgr.Instance.write("安装.Net运行库开始", true);
-                        string path = ConfigMgr.Instance.GetDowloadSavePath();
+                        string path = ConfigMgr.Instance.GetDownloadSavePath();
                         string url = ConfigMgr.Instance.GetValue("dotNetDownloadUrl");
                         int index = url.LastIndexOf("/");
                         string fileName = url.Substring(index + 1, url.Length - index - 1);
@@ -63,17 +63,17 @@ namespace DorriVik
                         proc.WaitForExit();
                         LogMgr.Instance.write("安装.Net运行库结束", true);
                         ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadDotNetSuccess);
-                        this.form.DwonloadSuccess(rea.msg);
+                        this.form.DownloadSuccess(rea.msg);
                     }
                     else {
                         ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadSuccess);
-                        this.form.DwonloadSuccess(rea.msg);
+                        this.form.DownloadSuccess(rea.msg);
                     }
                 }
             }           
         }
 
-        private void DownloadFauilre(object sender, EventArgs e)
+        private void DownloadFailure(object sender, EventArgs e)
         {
             mCurDownloadInfo = null;
             ResultEventArgs rea = (ResultEventArgs)e;
@@ -101,7 +101,7 @@ namespace DorriVik
                 else {
                     ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadFail);
                 }              
-                this.form.DownloadFauilre(rea.msg);
+                this.form.DownloadFailure(rea.msg);
             }
         }
 
@@ -110,9 +110,9 @@ namespace DorriVik
             if (this.asyncDownloader != null)
             {
                 this.asyncDownloader.UpdateProgressValue -= new EventHandler<DownloadProgresEventArgs>(UpdateProgressValue);
-                this.asyncDownloader.downloadSuccess -= new EventHandler<ResultEventArgs>(DwonloadSuccess);
+                this.asyncDownloader.downloadSuccess -= new EventHandler<ResultEventArgs>(DownloadSuccess);
                 this.asyncDownloader.Abort();
-                this.asyncDownloader.downloadFailure -= new EventHandler<ResultEventArgs>(DownloadFauilre);
+                this.asyncDownloader.downloadFailure -= new EventHandler<ResultEventArgs>(DownloadFailure);
                 this.asyncDownloader = null;
             }
         }
@@ -121,8 +121,8 @@ namespace DorriVik
         {
             this.asyncDownloader = new Downloader();
             this.asyncDownloader.UpdateProgressValue += new EventHandler<DownloadProgresEventArgs>(UpdateProgressValue);
-            this.asyncDownloader.downloadSuccess += new EventHandler<ResultEventArgs>(DwonloadSuccess);
-            this.asyncDownloader.downloadFailure += new EventHandler<ResultEventArgs>(DownloadFauilre);
+            this.asyncDownloader.downloadSuccess += new EventHandler<ResultEventArgs>(DownloadSuccess);
+            this.asyncDownloader.downloadFailure += new EventHandler<ResultEventArgs>(DownloadFailure);
         }
 
         public void StartDownloadProcessAsync(string url, string adress)
@@ -151,7 +151,7 @@ namespace DorriVik
             this.asyncDownloader.DownloadFile(url, adress);
         }
 
-        public float GetCountinuePercent()
+        public float GetContinuePercent()
         {
             return this.asyncDownloader.continuePercent;
         }       

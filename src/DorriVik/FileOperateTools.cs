@@ -99,7 +99,7 @@ namespace DorriVik
         /// Returns true when the file did not exist. Returns false only when the delete throws, and
         /// logs the error.
         /// </summary>
-        public static bool DeletFile(string path)
+        public static bool DeleteFile(string path)
         {
             bool result = true;
             if (File.Exists(path))
@@ -120,7 +120,7 @@ namespace DorriVik
         /// <summary>
         /// Deletes recursively. Returns true when the directory did not exist.
         /// </summary>
-        public static bool DeletDirectory(string path)
+        public static bool DeleteDirectory(string path)
         {
             bool result = true;
             if (Directory.Exists(path))
@@ -173,7 +173,7 @@ namespace DorriVik
             return path.Substring(idx, path.Length - idx);
         }
 
-        public static string GetFileNameWhithoutSuffix(string path)
+        public static string GetFileNameWithoutSuffix(string path)
         {
             // An existing file returns its name without the extension, e.g. "a".
             if (File.Exists(path))

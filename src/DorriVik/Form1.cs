@@ -162,11 +162,11 @@ namespace DorriVik
                     TimeSpan ts2 = new TimeSpan(0, 0, (int)lastCount);
                     lastCount = TimeCount;
                     double t1 = ts1.TotalSeconds - ts2.TotalSeconds;
-                    int countinuePercent = (int)(downloadMgr.GetCountinuePercent() * 100);
-                    if (countinuePercent > 0 && !continueFlag)
+                    int continuePercent = (int)(downloadMgr.GetContinuePercent() * 100);
+                    if (continuePercent > 0 && !continueFlag)
                     {
-                        LogMgr.Instance.write($"从 {countinuePercent} 开始断点续传，原耗时：{t1}");
-                        t1 = t1 * (10.0f / (10 - countinuePercent % 10));
+                        LogMgr.Instance.write($"从 {continuePercent} 开始断点续传，原耗时：{t1}");
+                        t1 = t1 * (10.0f / (10 - continuePercent % 10));
                         continueFlag = true;
                     }
 
@@ -258,12 +258,12 @@ namespace DorriVik
                 return "" + size;
             }
         }
-        public void DownloadFauilre(string msg)
+        public void DownloadFailure(string msg)
         {
             LogMgr.Instance.write("下载失败的回调！！" + msg);
             this.StopTimeStamp();
         }
-        public void DwonloadSuccess(string msg)
+        public void DownloadSuccess(string msg)
         {
 
             TimeSpan ts1 = new TimeSpan(0, 0, (int)TimeCount);
@@ -292,19 +292,19 @@ namespace DorriVik
         {
             LogMgr.Instance.write("开始解压游戏进程！！！");
 
-            string path = string.Format("{0}{1}", ConfigMgr.Instance.GetDowloadSavePath(), ConfigMgr.Instance.GetPackageName());
+            string path = string.Format("{0}{1}", ConfigMgr.Instance.GetDownloadSavePath(), ConfigMgr.Instance.GetPackageName());
             string unZipPath = path.Substring(0, path.Length - 3);
             this.r7zMgr.BeginUnzipPackage(path, unZipPath);
         }
 
-        public void DeletLastPackage()
+        public void DeleteLastPackage()
         {
 
 
-            string path = string.Format("{0}{1}", ConfigMgr.Instance.GetDowloadSavePath(), ConfigMgr.Instance.GetPackageName());
+            string path = string.Format("{0}{1}", ConfigMgr.Instance.GetDownloadSavePath(), ConfigMgr.Instance.GetPackageName());
             string unZipPath = path.Substring(0, path.Length - 3);
             LogMgr.Instance.write($"重新下载新包，尝试将旧包：{unZipPath} 删除！");
-            if (!FileOperateTools.DeletDirectory(unZipPath))
+            if (!FileOperateTools.DeleteDirectory(unZipPath))
             {
                 Random random = new Random();
                 int radomN = random.Next();
@@ -313,7 +313,7 @@ namespace DorriVik
 
             }
         }
-        public void UnzipFauilre(string msg)
+        public void UnzipFailure(string msg)
         {
             LogMgr.Instance.write("解压失败的回调！！！" + msg);
             ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.UnzipFileFail);
@@ -323,10 +323,10 @@ namespace DorriVik
             LogMgr.Instance.write("解压成功的回调！！！" + msg);
             ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.UnzipFileSuccess);
             System.Threading.Thread.Sleep(5000);
-            string path = string.Format("{0}{1}", ConfigMgr.Instance.GetDowloadSavePath(), ConfigMgr.Instance.GetPackageName());
+            string path = string.Format("{0}{1}", ConfigMgr.Instance.GetDownloadSavePath(), ConfigMgr.Instance.GetPackageName());
             LogMgr.Instance.write("删除原始的压缩文件：" + path);
-            FileOperateTools.DeletFile(path);
-            this.RquestStartGameProcess();
+            FileOperateTools.DeleteFile(path);
+            this.RequestStartGameProcess();
         }
         public void SetUnZipProgress(long cur, long total, string speed, string url)
         {
@@ -340,7 +340,7 @@ namespace DorriVik
                 SetUnzipProgressValue(cur, total);
             }
         }
-        public void RquestStartGameProcess()
+        public void RequestStartGameProcess()
         {
             LogMgr.Instance.write("请求拉起游戏进程！！！");
             if (webMsgMgr != null && webMsgMgr.handler != null)
@@ -357,7 +357,7 @@ namespace DorriVik
         {
 
             System.GC.Collect();
-            if (ConfigMgr.Instance.GetIsFullPackageUpdateWiteList())
+            if (ConfigMgr.Instance.GetIsFullPackageUpdateWhiteList())
             {
                 ConfigMgr.Instance.ParseDownloadConfig();
                 downloadProcess[0] = true;
@@ -397,10 +397,10 @@ namespace DorriVik
                 this.StartUnzipProcess();
                 return;
             }
-            this.DeletLastPackage();
+            this.DeleteLastPackage();
             ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadStart);
             string url = ConfigMgr.Instance.GetDownloadURL();
-            string path = ConfigMgr.Instance.GetDowloadSavePath();
+            string path = ConfigMgr.Instance.GetDownloadSavePath();
             int lastPos = url.LastIndexOf("/");
             string fileName = url.Substring(lastPos + 1, url.Length - lastPos - 1);
             ConfigMgr.Instance.SetValue(ConfigMgr.Instance.localGamePackageName, fileName);
@@ -412,9 +412,9 @@ namespace DorriVik
                 {
                     LogMgr.Instance.write($"尝试删除旧的文件夹：{item.FullName}");
 
-                    FileOperateTools.DeletDirectory(item.FullName);
+                    FileOperateTools.DeleteDirectory(item.FullName);
 
-                    if (!FileOperateTools.DeletDirectory(item.FullName))
+                    if (!FileOperateTools.DeleteDirectory(item.FullName))
                     {
                         Random random = new Random();
                         int radomN = random.Next();
@@ -430,12 +430,12 @@ namespace DorriVik
                 {
                     LogMgr.Instance.write($"尝试删除旧的临时文件：{item.FullName}");
 
-                    FileOperateTools.DeletFile(item.FullName);
+                    FileOperateTools.DeleteFile(item.FullName);
                 }
                 if (item.Extension == ".7z" && item.Name != fileName)
                 {
                     LogMgr.Instance.write($"尝试删除旧的压缩包文件：{item.FullName}");
-                    FileOperateTools.DeletFile(item.FullName);
+                    FileOperateTools.DeleteFile(item.FullName);
                 }
             }
             this.downloadMgr.StartDownloadPackageProcessAsync(url, path + fileName);
@@ -444,7 +444,7 @@ namespace DorriVik
         {
             if (webMsgMgr != null && webMsgMgr.handler != null)
             {
-                webMsgMgr.handler.BeginLanuch();
+                webMsgMgr.handler.BeginLaunch();
             }
             else
             {

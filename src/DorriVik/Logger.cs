@@ -15,7 +15,7 @@ namespace DorriVik
             // Deleting the old log means each run starts with a fresh file.
             file_path_ = _file_path;            
             // log文件可能还处于打开状态那么删除时会抛异常提示没删除掉，需要重启下载器才行，这里不处理
-            FileOperateTools.DeletFile(_file_path);
+            FileOperateTools.DeleteFile(_file_path);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace DorriVik
 
             if (!File.Exists(compItem))
             {
-                this.form.UnzipFauilre("解压失败！！！");
+                this.form.UnzipFailure("解压失败！！！");
                 return;
             }
             SevenZip.SevenZipExtractor extr = new SevenZip.SevenZipExtractor(compItem);
@@ -75,7 +75,7 @@ namespace DorriVik
             }
             else
             {
-                this.form.UnzipFauilre("解压失败！！！");
+                this.form.UnzipFailure("解压失败！！！");
             }
 
         }
@@ -90,7 +90,7 @@ namespace DorriVik
             LogMgr.Instance.write("开始解压：" + CompressFile + " 到目录：" + targetAddress);
             if (!ConfigMgr.Instance.GetNeedUNZIP())
             {
-                this.form.RquestStartGameProcess();
+                this.form.RequestStartGameProcess();
                 return;
             }
             ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.UnzipFileStart);

@@ -31,7 +31,7 @@ namespace DorriVik
         /// Always ends by raising ConnectSuccess, even when winid is missing, so the download
         /// starts in every case.
         /// </summary>
-        public void BeginLanuch()
+        public void BeginLaunch()
         {
             LogMgr.Instance.write("开始初始化通信管理器！！！！");
             string[] buffers = Environment.GetCommandLineArgs();
@@ -48,7 +48,7 @@ namespace DorriVik
                 for(int i = 0; i < buffers.Length; i++)
                 {
                     // Arguments without "=" give an empty list and are skipped.
-                    List<string> token = Prase(buffers[i].ToString());
+                    List<string> token = Parse(buffers[i].ToString());
                     if(token.Count != 0)
                     {
                         // Hashtable.Add throws on a repeated key, so passing the same argument
@@ -81,7 +81,7 @@ namespace DorriVik
         /// Splits "--key=value" into [key, value]. For "--winid=1234", "=" is at 7 and the last "-"
         /// before it is at 1, giving "winid" and "1234". Without "=" it returns an empty list.
         /// </summary>
-        private List<string> Prase(string source)
+        private List<string> Parse(string source)
         {
             List<string> strs = new List<string>();
             //形如--winid=1234
@@ -99,7 +99,7 @@ namespace DorriVik
 
         #region 消息发送
 
-        public void SendArguementToHtml()
+        public void SendArgumentToHtml()
         {
         }
 
@@ -122,7 +122,7 @@ namespace DorriVik
                 buffer.Append("--").Append("pos").Append("=").Append(ConfigMgr.Instance.WebPos);
 
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
-                string source = string.Format("{0}{1}", ConfigMgr.Instance.GetDowloadSavePath(), ConfigMgr.Instance.GetPackageName());
+                string source = string.Format("{0}{1}", ConfigMgr.Instance.GetDownloadSavePath(), ConfigMgr.Instance.GetPackageName());
                 // The game path is the package path minus its last three characters, followed by
                 // the fixed autopack\win32 exe path.
                 string destPath = source.Substring(0, source.Length - 3) + "\\autopack\\win32\\bribedex.exe";
@@ -169,7 +169,7 @@ namespace DorriVik
         }
 
         /// <summary>
-        /// Handlers must be attached before BeginLanuch runs, or the success event is lost.
+        /// Handlers must be attached before BeginLaunch runs, or the success event is lost.
         /// </summary>
         public void ConnectSuccess(string msg)
         {

@@ -172,7 +172,7 @@ namespace QQGameMsg
             }
         }
 
-        public void ReqestNewConnection()
+        public void RequestNewConnection()
         {
             LogMgr.Instance.write("请求连接");
             if (pipe != null)
@@ -227,9 +227,9 @@ namespace QQGameMsg
             newPara += string.Format(",VERSION={0}", ConfigMgr.Instance.GameVersion);
             string[] args = Environment.GetCommandLineArgs();
             Process p = new Process();
-            string dowloadSavePath = string.Format("{0}{1}", ConfigMgr.Instance.GetDowloadSavePath(), ConfigMgr.Instance.GetPackageName());
+            string downloadSavePath = string.Format("{0}{1}", ConfigMgr.Instance.GetDownloadSavePath(), ConfigMgr.Instance.GetPackageName());
             // The last three characters are removed, so a 20-character path keeps its first 17.
-            string exePath = dowloadSavePath.Substring(0, dowloadSavePath.Length - 3) + "\\autopack\\win32\\bribedex.exe";
+            string exePath = downloadSavePath.Substring(0, downloadSavePath.Length - 3) + "\\autopack\\win32\\bribedex.exe";
             p.StartInfo.FileName = exePath;
             p.StartInfo.Arguments = newPara;
             LogMgr.Instance.write("大厅同意游戏请求新起连接，启动exe："+exePath+"，新的参数是："+ HideKey(newPara));
