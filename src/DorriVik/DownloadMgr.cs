@@ -31,8 +31,8 @@ namespace DorriVik
         }
         private void UpdateProgressValue(object sender, EventArgs e)
         {
-            DownloadProgresEventArgs PVA = (DownloadProgresEventArgs)e;
-            this.form.SetDownloadProgress(PVA.curValue, PVA.TotalVlue, PVA.Speed, PVA.Url);
+            DownloadProgressEventArgs PVA = (DownloadProgressEventArgs)e;
+            this.form.SetDownloadProgress(PVA.curValue, PVA.TotalValue, PVA.Speed, PVA.Url);
         }
 
         private void DownloadSuccess(object sender, EventArgs e) {
@@ -109,7 +109,7 @@ namespace DorriVik
         {
             if (this.asyncDownloader != null)
             {
-                this.asyncDownloader.UpdateProgressValue -= new EventHandler<DownloadProgresEventArgs>(UpdateProgressValue);
+                this.asyncDownloader.UpdateProgressValue -= new EventHandler<DownloadProgressEventArgs>(UpdateProgressValue);
                 this.asyncDownloader.downloadSuccess -= new EventHandler<ResultEventArgs>(DownloadSuccess);
                 this.asyncDownloader.Abort();
                 this.asyncDownloader.downloadFailure -= new EventHandler<ResultEventArgs>(DownloadFailure);
@@ -120,35 +120,35 @@ namespace DorriVik
         public void CreateAsyncDownloader()
         {
             this.asyncDownloader = new Downloader();
-            this.asyncDownloader.UpdateProgressValue += new EventHandler<DownloadProgresEventArgs>(UpdateProgressValue);
+            this.asyncDownloader.UpdateProgressValue += new EventHandler<DownloadProgressEventArgs>(UpdateProgressValue);
             this.asyncDownloader.downloadSuccess += new EventHandler<ResultEventArgs>(DownloadSuccess);
             this.asyncDownloader.downloadFailure += new EventHandler<ResultEventArgs>(DownloadFailure);
         }
 
-        public void StartDownloadProcessAsync(string url, string adress)
+        public void StartDownloadProcessAsync(string url, string address)
         {
-            var downloadInfo = new DownloadInfo(url, adress);
+            var downloadInfo = new DownloadInfo(url, address);
             if (mCurDownloadInfo == null)
             {
                 ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadDotNetStart);
                 this.mCurDownloadInfo = downloadInfo;
-                this.asyncDownloader.DownloadAsync(url, adress);
+                this.asyncDownloader.DownloadAsync(url, address);
             }
             else {
                 this.mDownloadCache.Enqueue(downloadInfo);
             }          
         }
 
-        public void StartDownloadPackageProcessAsync(string url, string adress)
+        public void StartDownloadPackageProcessAsync(string url, string address)
         {
-            LogMgr.Instance.write("开始从：" + url + "，下载包体到：" + adress, true);
-            this.mCurDownloadInfo = new DownloadInfo(url, adress);
-            this.asyncDownloader.DownloadAsync(url, adress);
+            LogMgr.Instance.write("开始从：" + url + "，下载包体到：" + address, true);
+            this.mCurDownloadInfo = new DownloadInfo(url, address);
+            this.asyncDownloader.DownloadAsync(url, address);
         }
 
-        public void StartDownloadConfigProcess(string url, string adress) {
-            this.mCurDownloadInfo = new DownloadInfo(url, adress);
-            this.asyncDownloader.DownloadFile(url, adress);
+        public void StartDownloadConfigProcess(string url, string address) {
+            this.mCurDownloadInfo = new DownloadInfo(url, address);
+            this.asyncDownloader.DownloadFile(url, address);
         }
 
         public float GetContinuePercent()

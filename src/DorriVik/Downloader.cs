@@ -7,10 +7,10 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace DorriVik {
-    public class DownloadProgresEventArgs : EventArgs
+    public class DownloadProgressEventArgs : EventArgs
     {
         public long curValue;
-        public long TotalVlue;
+        public long TotalValue;
         public string Speed;
         public string Url; // 下载地址
     }
@@ -24,7 +24,7 @@ namespace DorriVik {
 
     public class Downloader
     {
-        public event EventHandler<DownloadProgresEventArgs> UpdateProgressValue;
+        public event EventHandler<DownloadProgressEventArgs> UpdateProgressValue;
         public event EventHandler<ResultEventArgs> downloadSuccess;
         public event EventHandler<ResultEventArgs> downloadFailure;
         private const string Suffix = ".downloading";
@@ -32,7 +32,7 @@ namespace DorriVik {
         private int ByteSize = 1024 * 1024 * 100; // 读取缓冲区大小
         private HttpWebRequest req;
         private HttpWebResponse rsp;
-        private Thread importMemberThread;
+        private Thread downloadThread;
         private long remoteFileLength = 0; //远程文件的长度
         private string curURL = "";
         public float continuePercent = 0.0f;
@@ -41,12 +41,12 @@ namespace DorriVik {
             ByteSize = ConfigMgr.Instance.GetCacheBufferLength(); 
         }
 
-        public void DownloadFile(string url, string adress)
+        public void DownloadFile(string url, string address)
         {
             curURL = url;
-            string localfileReal = adress; // 真实的本地地址也就是说文件真正保存的地方  
+            string localfileReal = address; // 真实的本地地址也就是说文件真正保存的地方  
             string localfileWithsuffix = localfileReal + Suffix; // 本地下载的地址，先下载到这里,成功以后再改名  
-            DownloadProgresEventArgs PVA = new DownloadProgresEventArgs();
+            DownloadProgressEventArgs PVA = new DownloadProgressEventArgs();
             PVA.Url = url;           
             try
             {
@@ -152,7 +152,7 @@ namespace DorriVik {
                             Array.Clear(by, 0, by.Length);  //清空缓存
 
                             PVA.curValue = curValue; //文件长度  - long
-                            PVA.TotalVlue = this.remoteFileLength; // - long
+                            PVA.TotalValue = this.remoteFileLength; // - long
                             CurTime = GetTimeStamp();
                             SpeedSize += CurSize;
                             if (CurTime - PrevTime >= 1) {
@@ -283,10 +283,10 @@ namespace DorriVik {
             if (success){
                 if (this.UpdateProgressValue != null)
                 {
-                    DownloadProgresEventArgs PVA = new DownloadProgresEventArgs();
+                    DownloadProgressEventArgs PVA = new DownloadProgressEventArgs();
                     PVA.Url = url;
                     PVA.curValue = 100; //文件长度
-                    PVA.TotalVlue = 100; //文件长度
+                    PVA.TotalValue = 100; //文件长度
                     PVA.Speed = "0Kb/s";
                     this.UpdateProgressValue(this, PVA);
                 }
@@ -365,13 +365,13 @@ namespace DorriVik {
             return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds);
         }
 
-        public void DownloadAsync(string url, string adress)
+        public void DownloadAsync(string url, string address)
         {
-            this.importMemberThread = new Thread(new ThreadStart(() => {
-                this.DownloadFile(url, adress);
+            this.downloadThread = new Thread(new ThreadStart(() => {
+                this.DownloadFile(url, address);
             }));       //启动一个新线程，用于下载文件
-            this.importMemberThread.IsBackground = true;//IsBackground为true，进程会很快退出，如果线程不是后台线程（即为前台线程），进程会等待线程结束；
-            this.importMemberThread.Start();      //启动下载线程
+            this.downloadThread.IsBackground = true;//IsBackground为true，进程会很快退出，如果线程不是后台线程（即为前台线程），进程会等待线程结束；
+            this.downloadThread.Start();      //启动下载线程
         }
     }
 }

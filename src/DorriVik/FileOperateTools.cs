@@ -40,7 +40,7 @@ namespace DorriVik
                 //定义数组的长度
                 int maxLength = chars.Length;
                 //传入文本数组和开始指针
-                int validLenth = 0;
+                int validLength = 0;
                 //记录游标位置
                 int pointer = 0;
                 //是否最后一个数组
@@ -58,25 +58,25 @@ namespace DorriVik
                     if (sum < maxLength)
                     {
                         isLastIndex = true;
-                        validLenth = a.Read(chars, 0, Convert.ToInt32(sum));
+                        validLength = a.Read(chars, 0, Convert.ToInt32(sum));
 
                     }
                     else
                     {
-                        validLenth = a.Read(chars, 0, maxLength);
+                        validLength = a.Read(chars, 0, maxLength);
                     }
                     //读取的长度是0的时候退出
-                    if (validLenth == 0)
+                    if (validLength == 0)
                         break;
                     //游标位置加上实际位置的长度
-                    pointer += validLenth;	//程序执行到此，已经读取了byte长度的内容
-                    sum -= validLenth;
+                    pointer += validLength;	//程序执行到此，已经读取了byte长度的内容
+                    sum -= validLength;
                     if (isLastIndex == true)
                     {
                         //构造长度为实际读取长度的数组
-                        byte[] dz = new byte[validLenth];
+                        byte[] dz = new byte[validLength];
                         //循环得到数组
-                        for (int i = 0; i < validLenth; i++)
+                        for (int i = 0; i < validLength; i++)
                         {
                             dz[i] = chars[i];
                         }

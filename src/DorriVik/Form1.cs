@@ -307,8 +307,8 @@ namespace DorriVik
             if (!FileOperateTools.DeleteDirectory(unZipPath))
             {
                 Random random = new Random();
-                int radomN = random.Next();
-                string newDirectoryName = unZipPath + "_" + radomN;
+                int randomN = random.Next();
+                string newDirectoryName = unZipPath + "_" + randomN;
                 FileOperateTools.ReNameDirectory(unZipPath, newDirectoryName);
 
             }
@@ -417,8 +417,8 @@ namespace DorriVik
                     if (!FileOperateTools.DeleteDirectory(item.FullName))
                     {
                         Random random = new Random();
-                        int radomN = random.Next();
-                        string newDirectoryName = item.FullName + "_" + radomN;
+                        int randomN = random.Next();
+                        string newDirectoryName = item.FullName + "_" + randomN;
                         FileOperateTools.ReNameDirectory(item.FullName, newDirectoryName);
 
                     }

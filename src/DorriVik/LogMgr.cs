@@ -62,10 +62,10 @@ namespace DorriVik
         /// <summary>
         /// Prefixes each line with the local time and echoes it to the console.
         /// </summary>
-        public void write(string _s, bool _is_newline = true, bool _is_seperate = false)
+        public void write(string _s, bool _is_newline = true, bool _is_separate = false)
         {
             _s = string.Format("{0}: {1}", DateTime.Now.ToString(), _s);
-            logger_.write(_s, _is_newline, _is_seperate);
+            logger_.write(_s, _is_newline, _is_separate);
 
             Console.WriteLine(_s);
         }

@@ -48,14 +48,14 @@ namespace DorriVik
         /// <summary>
         /// Calls made before start or after finish are dropped without notice.
         /// </summary>
-        public void write(string _s, bool _is_newline=true, bool _is_seperate=false)
+        public void write(string _s, bool _is_newline=true, bool _is_separate=false)
         {
             if (fs_ == null)
             {
                 return;
             }
 
-            if (_is_seperate)
+            if (_is_separate)
             {
                 _s = _s + "///////////////////////////////////////////////////////" + Environment.NewLine;
             }

@@ -8,21 +8,21 @@ namespace DorriVik
     //回调的需要定义
     public class CodeProgress : ICodeProgress
     {
-        DownloadProgresEventArgs pe;
+        DownloadProgressEventArgs pe;
         void ICodeProgress.SetProgress(long inSize, long outSize)
         {
             if (pe == null)
-                pe = new DownloadProgresEventArgs();
+                pe = new DownloadProgressEventArgs();
 
             //更新界面的返回值均在这里进行
             pe.curValue = inSize;
-            pe.TotalVlue = outSize;
+            pe.TotalValue = outSize;
             if (this.UpdateProgressValue != null)
             {
                 this.UpdateProgressValue(this, pe);
             }
         }
-        public event EventHandler<DownloadProgresEventArgs> UpdateProgressValue;
+        public event EventHandler<DownloadProgressEventArgs> UpdateProgressValue;
         public event EventHandler<ResultEventArgs> downloadSuccess;
         public event EventHandler<ResultEventArgs> downloadFailure;
 

@@ -103,7 +103,7 @@ namespace DorriVik
         {
         }
 
-        public void Login(int windi, string token)
+        public void Login(int winid, string token)
         {
         }
 

@@ -25,8 +25,8 @@ namespace DorriVik
         /// <summary>
         /// 发送消息到大厅
         /// </summary>
-        /// <param name="windi">大厅的句柄</param>
-        public static void SendMessages(int windi, Form1 sender, uint msgId, string buffer, Action<int> callback = null)
+        /// <param name="winid">大厅的句柄</param>
+        public static void SendMessages(int winid, Form1 sender, uint msgId, string buffer, Action<int> callback = null)
         {
             //发送字符串的方法
             FCDATASTRUCT sendStruct = new FCDATASTRUCT {};
@@ -46,7 +46,7 @@ namespace DorriVik
             IntPtr valueCpd = Marshal.AllocHGlobal(Marshal.SizeOf(cdsRcv));
             Marshal.StructureToPtr(cdsRcv, valueCpd, false);
 
-            int result = SendMessage((IntPtr)windi, WM_COPYDATA, sender.Handle, valueCpd);
+            int result = SendMessage((IntPtr)winid, WM_COPYDATA, sender.Handle, valueCpd);
             if (callback != null)
                 callback(result);
             // Frees both buffers only after the callback returns.
