@@ -44,8 +44,8 @@ namespace DorriVik
         private System.Windows.Forms.PictureBox barFront;
         private System.Windows.Forms.Label descLabel;
         private System.Windows.Forms.PictureBox barBackground;
-        private System.Windows.Forms.PictureBox pictureBox1;
-        private System.Windows.Forms.PictureBox pictureBox2;
+        private System.Windows.Forms.PictureBox qqBtn;
+        private System.Windows.Forms.PictureBox closeBtn;
 
         const int WM_SYSCOMMAND = 0x0112;
         [DllImport("user32.dll")]
@@ -492,12 +492,12 @@ namespace DorriVik
             this.barFront = new System.Windows.Forms.PictureBox();
             this.descLabel = new System.Windows.Forms.Label();
             this.barBackground = new System.Windows.Forms.PictureBox();
-            this.pictureBox1 = new System.Windows.Forms.PictureBox();
-            this.pictureBox2 = new System.Windows.Forms.PictureBox();
+            this.qqBtn = new System.Windows.Forms.PictureBox();
+            this.closeBtn = new System.Windows.Forms.PictureBox();
             ((System.ComponentModel.ISupportInitialize)(this.barFront)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.barBackground)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.qqBtn)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.closeBtn)).BeginInit();
             this.SuspendLayout();
             // 
             // speedLabel
@@ -539,33 +539,33 @@ namespace DorriVik
             this.barBackground.TabIndex = 13;
             this.barBackground.TabStop = false;
             // 
-            // pictureBox1
+            // qqBtn
             // 
-            this.pictureBox1.Image = System.Drawing.Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Resource", "btn2.png"));
-            this.pictureBox1.Location = new System.Drawing.Point(304, 100);
-            this.pictureBox1.Name = "pictureBox1";
-            this.pictureBox1.Size = new System.Drawing.Size(68, 68);
-            this.pictureBox1.TabIndex = 14;
-            this.pictureBox1.TabStop = false;
-            this.pictureBox1.Click += new System.EventHandler(this.onClickQQBtn);
+            this.qqBtn.Image = System.Drawing.Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Resource", "btn2.png"));
+            this.qqBtn.Location = new System.Drawing.Point(304, 100);
+            this.qqBtn.Name = "qqBtn";
+            this.qqBtn.Size = new System.Drawing.Size(68, 68);
+            this.qqBtn.TabIndex = 14;
+            this.qqBtn.TabStop = false;
+            this.qqBtn.Click += new System.EventHandler(this.onClickQQBtn);
             // 
-            // pictureBox2
+            // closeBtn
             // 
-            this.pictureBox2.Image = System.Drawing.Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Resource", "Closebtn.png"));
-            this.pictureBox2.Location = new System.Drawing.Point(374, 12);
-            this.pictureBox2.Name = "pictureBox2";
-            this.pictureBox2.Size = new System.Drawing.Size(35, 35);
-            this.pictureBox2.TabIndex = 15;
-            this.pictureBox2.TabStop = false;
-            this.pictureBox2.Click += new System.EventHandler(this.onClickCloseBtn);
-            this.pictureBox2.Visible = false;
+            this.closeBtn.Image = System.Drawing.Image.FromFile(Path.Combine(System.AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Resource", "Closebtn.png"));
+            this.closeBtn.Location = new System.Drawing.Point(374, 12);
+            this.closeBtn.Name = "closeBtn";
+            this.closeBtn.Size = new System.Drawing.Size(35, 35);
+            this.closeBtn.TabIndex = 15;
+            this.closeBtn.TabStop = false;
+            this.closeBtn.Click += new System.EventHandler(this.onClickCloseBtn);
+            this.closeBtn.Visible = false;
             // 
             // Form1
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(435, 169);
-            this.Controls.Add(this.pictureBox2);
-            this.Controls.Add(this.pictureBox1);
+            this.Controls.Add(this.closeBtn);
+            this.Controls.Add(this.qqBtn);
             this.Controls.Add(this.barFront);
             this.Controls.Add(this.barBackground);
             this.Controls.Add(this.descLabel);
@@ -580,8 +580,8 @@ namespace DorriVik
             this.Load += new System.EventHandler(this.FormShow_Load);
             ((System.ComponentModel.ISupportInitialize)(this.barFront)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.barBackground)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.qqBtn)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.closeBtn)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
 
