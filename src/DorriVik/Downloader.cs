@@ -94,7 +94,7 @@ namespace DorriVik {
                     }
                     else
                     {
-                        this.continuePercent = (float)((double)SCount / (double)this.remoteFileLength);
+                        this.continuePercent = (float)((double)SCount / this.remoteFileLength);
                         writeStream.Seek(SCount, SeekOrigin.Begin);          //本地文件写入位置定位  
                     }
                 }

@@ -89,7 +89,7 @@ namespace DorriVik
                         sb.Append(text, 0, decoder.GetChars(chars, 0, chars.Length, text, 0, false));
                     }
                     //清除当前数组内容，这里可以不写，因为会覆盖前面的内容，但是为了保险起见，还是书写一下	
-                    Array.Clear(chars, 0, 1024);
+                    Array.Clear(chars, 0, maxLength);
                 }
             }
             return sb.ToString();

@@ -172,12 +172,12 @@ namespace DorriVik
 
                     if (isDotNetPost)
                     {
-                        ControlServerHelper.PostQQCheck((BRABETIXCheckSceneId)(i + 18), (int)t1);
+                        ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadDotNetToTenPercent + i, (int)t1);
 
                     }
                     else
                     {
-                        ControlServerHelper.PostQQCheck((BRABETIXCheckSceneId)(i + 6), (int)t1);
+                        ControlServerHelper.PostQQCheck(BRABETIXCheckSceneId.DownloadToTenPercent + i, (int)t1);
                     }
                     if (isDotNetPost)
                     {
@@ -454,7 +454,7 @@ namespace DorriVik
         public void CreateTimeStamp()
         {
             int interval = 1000;
-            Mytimer = new System.Threading.Timer(new System.Threading.TimerCallback(TimerUp), null, -1, interval);
+            Mytimer = new System.Threading.Timer(new System.Threading.TimerCallback(TimerUp), null, Timeout.Infinite, interval);
             Mytimer.Change(0, interval);
 
         }
@@ -464,7 +464,7 @@ namespace DorriVik
         }
         public void StopTimeStamp()
         {
-            Mytimer.Change(-1, 1000);
+            Mytimer.Change(Timeout.Infinite, 1000);
         }
         /// <summary> 
         /// 清理所有正在使用的资源。

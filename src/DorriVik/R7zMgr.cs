@@ -24,16 +24,12 @@ namespace DorriVik
         }
         public void DecompressionAsync(string CompressFile, string targetAddress, string password = "")
         {
-
-            string compItem = CompressFile;    //压缩文件路径及包含的压缩文件名称    
-            string targetItem = targetAddress;
-
-            if (!File.Exists(compItem))
+            if (!File.Exists(CompressFile))
             {
                 this.form.UnzipFailure("解压失败！！！");
                 return;
             }
-            SevenZip.SevenZipExtractor extr = new SevenZip.SevenZipExtractor(compItem);
+            SevenZip.SevenZipExtractor extr = new SevenZip.SevenZipExtractor(CompressFile);
             extr.Extracting += new EventHandler<SevenZip.ProgressEventArgs>(extr_Extracting);
             extr.FileExtractionStarted += new EventHandler<SevenZip.FileInfoEventArgs>(extr_FileExtractionStarted);
             // 解压文件冲突时触发事件
@@ -41,7 +37,7 @@ namespace DorriVik
             // 解压文件完成后触发事件
             extr.ExtractionFinished += new EventHandler<EventArgs>(extr_ExtractionFinished);
             //异步解压文件到解压目录
-            extr.BeginExtractArchive(targetItem);
+            extr.BeginExtractArchive(targetAddress);
 
         }
         public void extr_FileExtractionStarted(object sender, EventArgs arg)

@@ -35,7 +35,6 @@ namespace DorriVik
         public SevenZipMgr()
         {
             r7z = new Compressor();
-            CodeProgress zipProgress = new CodeProgress();
         }
         private void UpdateProgressValue(object sender, ICodeProgress e)
         {

@@ -48,7 +48,7 @@ namespace DorriVik
                 for(int i = 0; i < buffers.Length; i++)
                 {
                     // Arguments without "=" give an empty list and are skipped.
-                    List<string> token = Parse(buffers[i].ToString());
+                    List<string> token = Parse(buffers[i]);
                     if(token.Count != 0)
                     {
                         // Hashtable.Add throws on a repeated key, so passing the same argument

@@ -20,7 +20,6 @@ namespace DorriVik
         /// </summary>
         private void ConnectFailure(object sender, EventArgs e)
         {
-            ResultEventArgs args = (ResultEventArgs)e;
             Form msgbox = new Form();
             msgbox.TopMost = true;
             MessageBox.Show(msgbox, "跟大厅建立管道连接失败");

@@ -16,8 +16,7 @@ namespace PrineNor
     {
         private static bool mHaveInit = false;
         /// <summary>
-        /// The device id is never reassigned in the code shown, so GetDid always returns this fixed
-        /// value.
+        /// The device id is never reassigned, so GetDid always returns this fixed value.
         /// </summary>
         private static string mDid = "00000000000000000000000000000000";
         private static string mDeviceMark = "";

@@ -225,7 +225,6 @@ namespace QQGameMsg
             // throw.
             string newPara = "ID=" + openID + ",Key=" + openKey + ",PROCPARA=" + name.Substring(0, name.Length - 1);
             newPara += string.Format(",VERSION={0}", ConfigMgr.Instance.GameVersion);
-            string[] args = Environment.GetCommandLineArgs();
             Process p = new Process();
             string downloadSavePath = string.Format("{0}{1}", ConfigMgr.Instance.GetDownloadSavePath(), ConfigMgr.Instance.GetPackageName());
             // The last three characters are removed, so a 20-character path keeps its first 17.
