@@ -31,14 +31,14 @@ namespace DorriVik
             StringBuilder sb = new StringBuilder();
             // FileShare.ReadWrite allows reading a file that is still open for writing, such as
             // the current log.
-            using (FileStream a = new FileStream(path, FileMode.Open, FileAccess.Read,FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read,FileShare.ReadWrite))
             {
                 //文件读写的长度
-                long sum = a.Length;
-                //定义要放置数据的chars数组
-                byte[] chars = new byte[1024];
+                long sum = fs.Length;
+                //定义要放置数据的bytes数组
+                byte[] bytes = new byte[1024];
                 //定义数组的长度
-                int maxLength = chars.Length;
+                int maxLength = bytes.Length;
                 //传入文本数组和开始指针
                 int validLength = 0;
                 //记录游标位置
@@ -54,16 +54,16 @@ namespace DorriVik
                     // Reads in 1024-byte chunks. A 2500-byte file is read as 1024, 1024 and then
                     // 452 bytes, and only that last short chunk is copied to an array of exactly
                     // its size.
-                    a.Position = pointer;
+                    fs.Position = pointer;
                     if (sum < maxLength)
                     {
                         isLastIndex = true;
-                        validLength = a.Read(chars, 0, Convert.ToInt32(sum));
+                        validLength = fs.Read(bytes, 0, Convert.ToInt32(sum));
 
                     }
                     else
                     {
-                        validLength = a.Read(chars, 0, maxLength);
+                        validLength = fs.Read(bytes, 0, maxLength);
                     }
                     //读取的长度是0的时候退出
                     if (validLength == 0)
@@ -78,7 +78,7 @@ namespace DorriVik
                         //循环得到数组
                         for (int i = 0; i < validLength; i++)
                         {
-                            dz[i] = chars[i];
+                            dz[i] = bytes[i];
                         }
                         //转化为字符串
                         sb.Append(text, 0, decoder.GetChars(dz, 0, dz.Length, text, 0, true));
@@ -86,10 +86,10 @@ namespace DorriVik
                     else
                     {
                         //转化为字符串
-                        sb.Append(text, 0, decoder.GetChars(chars, 0, chars.Length, text, 0, false));
+                        sb.Append(text, 0, decoder.GetChars(bytes, 0, bytes.Length, text, 0, false));
                     }
                     //清除当前数组内容，这里可以不写，因为会覆盖前面的内容，但是为了保险起见，还是书写一下	
-                    Array.Clear(chars, 0, maxLength);
+                    Array.Clear(bytes, 0, maxLength);
                 }
             }
             return sb.ToString();
